@@ -75,10 +75,8 @@ namespace UART_Control
 
             cmd.Append(receive.Substring(one+1, colon-1-one));
             content.Append(receive.Substring(colon+1, two-1-colon));
-            // On success only pos[0] is set, and it ends up holding the index of '}'; pos[1] stays
-            // 0.
             pos[0] = one;
-            pos[0] = two;
+            pos[1] = two;
             return pos;
             
             
