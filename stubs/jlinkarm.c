@@ -97,7 +97,6 @@ int JLINK_DownloadFile(const char *file, unsigned addr)
     char path[4096], buf[4096];
     FILE *in, *out;
     size_t n;
-    long at = addr;
     if (!connected || !halted || !(in = fopen(file, "rb")))
         return -1;
     snprintf(path, sizeof path, "%s.flash", getenv("JLINK_RAM"));
@@ -105,7 +104,7 @@ int JLINK_DownloadFile(const char *file, unsigned addr)
         fclose(in);
         return -1;
     }
-    fseek(out, at, SEEK_SET);
+    fseek(out, addr, SEEK_SET);
     while ((n = fread(buf, 1, sizeof buf, in)) > 0)
         fwrite(buf, 1, n, out);
     fclose(in);
