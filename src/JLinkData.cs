@@ -38,7 +38,7 @@ namespace UART_Control
         {
             uint cnt = 0;
             // The selected chip decides the RAM window to scan: the three named chips scan from
-            // 0x2000_0000, any other from 0x04000000 with the ALLDataCnt already set.
+            // 0x2000_0000, any other 0x08000 bytes from 0x04000000.
             if(主窗口.form1.comboBox1.Text == "STM32F105RC" || 主窗口.form1.comboBox1.Text == "M487JIDAE" || 主窗口.form1.comboBox1.Text == "STM32F407VE")
             {
                 StartAddress = 0x2000_0000;
@@ -59,6 +59,7 @@ namespace UART_Control
             else
             {
                 StartAddress = 0x04000000;
+                ALLDataCnt = 0x08000;
             }
             
             // The whole window is read once and all three markers are searched in that one copy.
@@ -70,7 +71,7 @@ namespace UART_Control
             MatchArray = Encoding.Default.GetBytes(Match);
 
             // A marker that is not found gives 0, which makes that buffer address equal
-            // StartAddress.
+            // StartAddress, and Init returns false.
             cnt = SearchAddress(RData,  MatchArray);
             UploadArrayAddress = cnt + StartAddress;
 
@@ -88,9 +89,7 @@ namespace UART_Control
             cnt = SearchAddress(RData, MatchArray);
             MessageArrayAddress = cnt + StartAddress;
 
-            // Only the message marker is checked here; a missing upload or download marker still
-            // lets Init return true.
-            if (cnt == 0)
+            if (cnt == 0 || UploadArrayAddress == StartAddress || DownloadArrayAddress == StartAddress)
                 return false;
             return true;
         }
@@ -174,14 +173,15 @@ namespace UART_Control
         /// <returns></returns>
         public static int SendStringData(string data, string Direction)
         {
-            // Text longer than 504 encoded bytes overruns this buffer and throws
-            // IndexOutOfRangeException.
+            // Text longer than the 504-byte payload is not sent.
             byte[] SendBuf = new byte[504];
             string str = data;
 
             byte[] byteArray;
             // 使用GetBytes方法将字符串转换为字节数组  
             byteArray = Encoding.Default.GetBytes(str);
+            if (byteArray.Length > 504)
+                return -1;
 
             for (int i = 0; i < byteArray.Length; i++)
             {

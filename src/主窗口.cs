@@ -59,7 +59,7 @@ namespace UART_Control
         /// </summary>
         private void button2_Click(object sender, EventArgs e)
         {
-            if (JLinkData.ReadDownloadFlag() == '1')
+            if (JLinkData.DataStatus && JLinkData.ReadDownloadFlag() == '1')
                 JLinkData.DownloadData(textBox2.Text);
             else
                 textBox1.AppendText("单片机忙，未发送\r\n");
@@ -70,7 +70,7 @@ namespace UART_Control
         /// </summary>
         private void button3_Click(object sender, EventArgs e)
         {
-            if (JLinkData.ReadDownloadFlag() == '1')
+            if (JLinkData.DataStatus && JLinkData.ReadDownloadFlag() == '1')
                 JLinkData.TempData(textBox2.Text);
             else
                 textBox1.AppendText("单片机忙，未发送\r\n");
@@ -81,7 +81,8 @@ namespace UART_Control
         /// </summary>
         private void button4_Click(object sender, EventArgs e)
         {
-            JLinkData.QuestData();
+            if (JLinkData.DataStatus)
+                JLinkData.QuestData();
         }
 
         /// <summary>

@@ -102,7 +102,7 @@ public class MainWindowTests : IDisposable
     }
 
     [Fact]
-    public void TypedDeviceScansTheOtherWindowAndMissingMessageMarkerFails()
+    public void TypedDeviceScansTheOtherWindowAndMissingMarkersFail()
     {
         window.comboBox1.Text = "OTHER_DEVICE";
         Connect();
@@ -113,6 +113,14 @@ public class MainWindowTests : IDisposable
         Click("连接");
         Assert.False(JLinkData.DataStatus);
         Assert.Contains("未找到数组", Log);
+
+        // Upload marker missing: nothing may be written at the window's start + 8.
+        Poke(Message, "JLINKMES");
+        Poke(Upload, "xxxxxxxx");
+        Click("连接");
+        Click("查询数据");
+        Assert.False(JLinkData.DataStatus);
+        Assert.Equal("\0", Peek(8, 1));
     }
 
     [Fact]
