@@ -117,10 +117,8 @@ namespace UART_Control
         /// 获取连接状态
         /// </summary>
         /// <returns></returns>
-        public static bool GetOpenStatus()
+        public static bool GetConnectStatus()
         {
-            
-            // Despite the name, this reports the target connection, not whether the probe is open.
             return JLINKARM_IsConnected();
 
         }

@@ -94,7 +94,7 @@ namespace UART_Control
             if (error != IntPtr.Zero)
                 findWindowError.closeError(error);
 
-            if (!JLinkData.DataStatus || !JLink.GetOpenStatus())
+            if (!JLinkData.DataStatus || !JLink.GetConnectStatus())
                 return;
 
             byte flag = JLinkData.ReadUploadFlag();
