@@ -6,65 +6,64 @@ namespace UART_Control
     class json
     {
         /// <summary>
-        /// Parses "{cmd:content}" within receive[start, length) and appends both parts. Returns the
+        /// Parses "{cmd:content}" within receive[start, end) and appends both parts. Returns the
         /// index of '}', or -1 if a delimiter is missing or out of order.
         /// </summary>
-        static public int Receive(String receive,int start,int length,ref StringBuilder cmd,ref StringBuilder content)
+        static public int Receive(String receive,int start,int end,ref StringBuilder cmd,ref StringBuilder content)
         {
-            // length is an end index, not a count: start 2 and length 10 search 8 characters.
-            int leg = length - start;
-            int one, two, three;
-            one = receive.IndexOf('{', start, leg);
-            if (one == -1)
+            int count = end - start;
+            int open, colon, close;
+            open = receive.IndexOf('{', start, count);
+            if (open == -1)
                 return -1;
             // The first ':' found after start is used even if it comes before '{'; that case then
             // fails the order test below.
-            two = receive.IndexOf(':', start, leg);
-            if (one == -1)
+            colon = receive.IndexOf(':', start, count);
+            if (colon == -1)
                 return -1;
-            three = receive.IndexOf('}', start, leg);
-            if (three == -1)
+            close = receive.IndexOf('}', start, count);
+            if (close == -1)
                 return -1;
             // A ':' inside the content does not matter, since only the first ':' splits cmd from
             // content.
-            if ((two < one) || (three < two) || (three < one))
+            if ((colon < open) || (close < colon) || (close < open))
                 return -1;
-            cmd.Append(receive.Substring(one+1, two-1-one));
-            content.Append(receive.Substring(two+1, three-1-two));
-            return three;
+            cmd.Append(receive.Substring(open+1, colon-1-open));
+            content.Append(receive.Substring(colon+1, close-1-colon));
+            return close;
         }
 
         /// <summary>
         /// Parses the same "{cmd:content}" form and returns an array with -1 in both slots when
         /// parsing fails.
         /// </summary>
-        static public int[] FindReceive(String receive, int start, int length, ref StringBuilder cmd, ref StringBuilder content)
+        static public int[] FindReceive(String receive, int start, int end, ref StringBuilder cmd, ref StringBuilder content)
         {
             int[] pos=new int[2];
-            int leg = length - start;
-            int one, colon, two;
-            one = receive.IndexOf('{', start, leg);
-            if (one == -1)
+            int count = end - start;
+            int open, colon, close;
+            open = receive.IndexOf('{', start, count);
+            if (open == -1)
             {
                 pos[0] = -1;
                 pos[1] = -1;
                 return pos;
             }
-            colon = receive.IndexOf(':', start, leg);
-            if (one == -1)
+            colon = receive.IndexOf(':', start, count);
+            if (colon == -1)
             {
                 pos[0] = -1;
                 pos[1] = -1;
                 return pos;
             }
-            two = receive.IndexOf('}', start, leg);
-            if (two == -1)
+            close = receive.IndexOf('}', start, count);
+            if (close == -1)
             {
                 pos[0] = -1;
                 pos[1] = -1;
                 return pos;
             }
-            if ((colon < one) || (two < colon) || (two < one))
+            if ((colon < open) || (close < colon) || (close < open))
             {
                 pos[0] = -1;
                 pos[1] = -1;
@@ -73,10 +72,10 @@ namespace UART_Control
                 
 
 
-            cmd.Append(receive.Substring(one+1, colon-1-one));
-            content.Append(receive.Substring(colon+1, two-1-colon));
-            pos[0] = one;
-            pos[1] = two;
+            cmd.Append(receive.Substring(open+1, colon-1-open));
+            content.Append(receive.Substring(colon+1, close-1-colon));
+            pos[0] = open;
+            pos[1] = close;
             return pos;
             
             
@@ -87,23 +86,23 @@ namespace UART_Control
         /// </summary>
         /// <param name="receive"></param>
         /// <param name="start"></param>
-        /// <param name="length"></param>
+        /// <param name="end"></param>
         /// <param name="content"></param>
         /// <returns></returns>
-        static public int MessageReceive(String receive, int start, int length, ref StringBuilder content)
+        static public int MessageReceive(String receive, int start, int end, ref StringBuilder content)
         {
-            int leg = length - start;
-            int one,  three;
-            one = receive.IndexOf('{', start, leg);
-            if (one == -1)
+            int count = end - start;
+            int open,  close;
+            open = receive.IndexOf('{', start, count);
+            if (open == -1)
                 return -1;
-            three = receive.IndexOf('}', start, leg);
-            if (three == -1)
+            close = receive.IndexOf('}', start, count);
+            if (close == -1)
                 return -1;
-            if ( three < one)
+            if ( close < open)
                 return -1;
-            content.Append(receive.Substring(one + 1, three-1-one));
-            return three;
+            content.Append(receive.Substring(open + 1, close-1-open));
+            return close;
         }
     }
 }
