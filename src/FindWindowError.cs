@@ -18,8 +18,7 @@ namespace UART_Control
 
         public IntPtr findError()
         {
-            IntPtr error = FindWindow(null, "SEGGER J-Link V6.32h - Emulator selection");
-            return error;
+            return FindWindow(null, "SEGGER J-Link V6.32h - Emulator selection");
         }
         [DllImport("User32.dll")]
         private static extern int SendMessage(IntPtr hWnd, int Msg, IntPtr wParam, string lParam);

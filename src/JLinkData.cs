@@ -119,7 +119,6 @@ namespace UART_Control
         {
             // The data argument is encoded but never written; the message payload is always
             // cleared to 504 zeros.
-            int r=0;
             byte[] byteArray;
             byteArray = Encoding.Default.GetBytes(data);
 
@@ -132,8 +131,7 @@ namespace UART_Control
                     SendBuf[i] = 0;
             }
 
-            r = WriteData(SendBuf, "message");
-            return r;
+            return WriteData(SendBuf, "message");
         }
 
 
@@ -175,11 +173,9 @@ namespace UART_Control
         {
             // Text longer than the 504-byte payload is not sent.
             byte[] SendBuf = new byte[504];
-            string str = data;
-
             byte[] byteArray;
             // 使用GetBytes方法将字符串转换为字节数组  
-            byteArray = Encoding.Default.GetBytes(str);
+            byteArray = Encoding.Default.GetBytes(data);
             if (byteArray.Length > 504)
                 return -1;
 
@@ -201,15 +197,9 @@ namespace UART_Control
         /// <returns></returns>
         public static byte[] ReadAllData()
         {
-            uint StartAddress;
-            uint length;
-            
-            StartAddress = JLinkData.StartAddress;
-            length = JLinkData.ALLDataCnt;
-            
-            byte[] ReceiveData = new byte[length];
+            byte[] ReceiveData = new byte[ALLDataCnt];
             // GetValue needs an element to take a reference to, so a length of 0 would throw here.
-            JLink.GetValue(StartAddress, ref ReceiveData[0], length);
+            JLink.GetValue(StartAddress, ref ReceiveData[0], ALLDataCnt);
             return ReceiveData;
         }
 
@@ -323,10 +313,7 @@ namespace UART_Control
         /// <returns></returns>
         public static uint SearchAddress(byte[] data, byte[] CompareDes)
         {
-            uint addr = 0;
-
-            addr = CompareArray(data, CompareDes);
-            return addr;
+            return CompareArray(data, CompareDes);
         }
 
 
