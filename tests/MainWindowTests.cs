@@ -10,7 +10,7 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// Runs the jobs through the main window against the probe stand-in (stubs/), whose target RAM is
+/// Works the main window's buttons and timer against the probe stand-in (stubs/), whose target RAM is
 /// a file made here; the test plays the firmware by writing into that file.
 /// </summary>
 public class MainWindowTests : IDisposable
