@@ -89,7 +89,7 @@ namespace UART_Control
             cnt = SearchAddress(RData, MatchArray);
             MessageArrayAddress = cnt + StartAddress;
 
-            if (cnt == 0 || UploadArrayAddress == StartAddress || DownloadArrayAddress == StartAddress)
+            if (UploadArrayAddress == StartAddress || DownloadArrayAddress == StartAddress || MessageArrayAddress == StartAddress)
                 return false;
             return true;
         }
